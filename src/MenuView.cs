@@ -106,7 +106,7 @@ public class MenuView
         var ver = UiFactory.Text(Header, Version, 12.5f, Theme.TextFaint);
         UiFactory.Size(ver, ver.preferredWidth + 2, 28);
         // The flexible spacer pushes the help and close buttons to the right end.
-        var spacer = UiFactory.Node("Spacer", Header); UiFactory.Size(spacer, -1, 1, flexible: 1);
+        var spacer = UiFactory.Node("Spacer", Header); UiFactory.Size(spacer, -1, 1, flexWidth: 1);
         // CurrentTitle is read at click time, so the guide opens on whichever tab is selected
         // then.
         if (onHelp != null) HelpButton = UiFactory.HelpButton(Header, () => onHelp(CurrentTitle));

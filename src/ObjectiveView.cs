@@ -192,7 +192,7 @@ public class ObjectiveView
 
         // It only appears on a step that's finished.
         _next = UiFactory.Button(col.transform, "Next", () => _onNext?.Invoke(),
-                                 primary: true, w: 120f, h: 34f, objectName: "Button");
+                                 primary: true, width: 120f, height: 34f, name: "Button");
 
         // Hard drop shadows are what let white read over a bright window.
         foreach (var t in new[] { _label, _text, _sub })

@@ -66,7 +66,7 @@ public class OverlayHost
     public void EndTutorial() => _tutorial?.Finish();
 
     /// <summary>The header's "?": pop the guide open on that tab's page.</summary>
-    public void StartTutorial(string page)
+    public void StartTutorial(string page = null)
     {
         Open(null);
         // If Open has just started the guide because it was never completed, this page request is
@@ -129,7 +129,7 @@ public class OverlayHost
 
             // A tutorial left over from an earlier build is finished before it is replaced.
             _tutorial?.Finish();
-            _tutorial = new Tutorial(_canvas.transform, _menu, onClose: Close);
+            _tutorial = new Tutorial(_canvas.transform, _menu, closeMenu: Close);
             // Built hidden; Open makes it visible.
             SetVisible(false);
         }

@@ -133,7 +133,7 @@ namespace SCH1_StackLimitPlus.UI
             _skipStep = UiFactory.LinkButton(buttons.transform, "Skip this step", () => Go(_index + 1));
             UiFactory.Size(UiFactory.Node("Spacer", buttons.transform));
             _back = UiFactory.Button(buttons.transform, "Back", () => Go(_index - 1, -1), width: 80);
-            _next = UiFactory.Button(buttons.transform, "Next", Next, accent: true, width: 96);
+            _next = UiFactory.Button(buttons.transform, "Next", Next, primary: true, width: 96);
             _nextLabel = _next.GetComponentInChildren<TextMeshProUGUI>();
 
             _layer.gameObject.SetActive(false);

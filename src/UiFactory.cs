@@ -215,7 +215,7 @@ public static class UiFactory
         return button;
     }
 
-    public static void SetShown(Component c, bool shown)
+    public static void SetShown(this Component c, bool shown)
     {
         // Hiding through a CanvasGroup keeps the object active and its layout intact. A hidden
         // element neither shows nor takes clicks.

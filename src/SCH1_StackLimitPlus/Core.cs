@@ -12,6 +12,8 @@ using SCH1_StackLimitPlus.UI;
 using UnityEngine;
 using LobbySync = SCH1_StackLimitPlus.Game.LobbySync;
 
+[assembly: MelonInfo(typeof(SCH1_StackLimitPlus.Core), "StackLimit Plus", MenuView.Version, "Galberen")]
+
 namespace SCH1_StackLimitPlus;
 
 public class Core : MelonMod

@@ -95,7 +95,7 @@ namespace SCH1_StackLimitPlus.UI.Tabs
             var searchRow = UiFactory.Row(body, 8, 42, "SearchRow");
             var search = UiFactory.SearchField(searchRow.transform, "Search items",
                 text => { _filter = text.Trim(); _page = 0; ApplyFilter(); }, phone ? 200 : 280);
-            UiFactory.Size(search, flexible: 1);
+            UiFactory.Size(search, flexWidth: 1);
 
             _itemList = UiFactory.Column(body, 0, "ItemList").GetComponent<RectTransform>();
             _noMatches = UiFactory.Text(body, "No items match your search.", 15, Theme.TextMuted, name: "NoMatches");
@@ -161,7 +161,7 @@ namespace SCH1_StackLimitPlus.UI.Tabs
                 var go = UiFactory.Row(_itemList, 12, 48, $"Item:{item.Info.Id}");
                 row.Go = go.gameObject;
 
-                var iconBox = UiFactory.Panel(go.transform, Theme.Raised, preserve: true, name: "IconBox");
+                var iconBox = UiFactory.Panel(go.transform, Theme.Raised, rounded: true, name: "IconBox");
                 iconBox.raycastTarget = false;
                 UiFactory.Size(iconBox, 34, 34);
                 if (item.Icon != null)

@@ -91,7 +91,7 @@ public class ObjectTab : Tab
 
         var footer = UiFactory.Row(root, 12, 44, "Customised");
         _count = UiFactory.Text(footer.transform, "", 12.5f, Theme.TextMuted);
-        UiFactory.Size(_count, height: 20, flexible: 1);
+        UiFactory.Size(_count, height: 20, flexWidth: 1);
         UiFactory.LinkButton(footer.transform, "Clear all objects", () => Commit(s =>
         {
             // Copies the keys first so entries can be removed while looping. Vehicle keys stay
