@@ -191,8 +191,10 @@ public class JobTests
         // The game puts its own value back on a rack; only a customised world is re-applied.
         ((MDSAPI.World.DryingRack)MDSAPI.World.World.Find("DryingRack")).ItemCapacity = 3;
         Assert.Contains($"DryingRack (DryingRack): capacity {after30s}", g.Run("frames 1800", "world"));
-        Assert.Equal("(nothing on screen)\n", g.Run("scene Menu", "frames 70", "key F6", "screen"));
+        // The menu is open at the scene change: the next open still takes the controls.
+        Assert.Equal("(nothing on screen)\n", g.Run("key F6", "scene Menu", "frames 70", "key F6", "screen"));
         Assert.Contains($"DryingRack (DryingRack): capacity {afterReload}", g.Run("scene Main", "frames 70", "world"));
         Assert.Contains("StackLimitPlusOverlay", g.Run("key F6", "screen"));
+        Assert.Contains("cursor free, look off, move off", g.World);
     }
 }

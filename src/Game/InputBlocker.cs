@@ -22,6 +22,9 @@ public static class InputBlocker
         Set(blocked: false);
     }
 
+    /// <summary>Forgets every Block: the scene's controls start free of them.</summary>
+    public static void Reset() => _count = 0;
+
     static void Set(bool blocked)
     {
         Controls.SetCursorFree(blocked);

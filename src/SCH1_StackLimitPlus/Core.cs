@@ -188,6 +188,8 @@ public class Core : MelonMod
         // Objects and places are gone after a scene change, pointers included.
         PlaceResolver.ClearCache();
         ItemCatalog.ClearPointerCache();
+        // A menu open at the scene change went with its canvas, without giving the controls back.
+        InputBlocker.Reset();
         Theme.ResetCaches();
     }
 
