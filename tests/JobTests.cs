@@ -180,6 +180,9 @@ public class JobTests
         Assert.Contains("herb: 10\n", g.World);
         Assert.DoesNotContain("read-only", g.Screen);
         Assert.Equal(10, (int)g.Saved["Global"]);
+        // Hosting a lobby of its own straight from another one leaves that one too.
+        g.Run($"lobby join {lobby}", "frames 5", $"lobby host {lobby}-own", "frames 1");
+        Assert.Contains("herb: 10\n", g.World);
     }
 
     [Theory]

@@ -29,6 +29,8 @@ public static class LobbySync
 
         if (LobbyTransport.IsHost)
         {
+            // A client that went straight on to host a lobby of its own left the last one.
+            if (Core.IsClient) Core.RestoreLocalSettings();
             // A lobby that just started, and someone joining, are sent the settings too.
             int members = LobbyTransport.Members;
             if (_dirty || !_inLobby || members != _members) LobbyTransport.Publish(Shared(Core.Settings));
