@@ -1,5 +1,5 @@
 // The start's loader and game: creates the mod from its assembly's MelonInfo as the loader does,
-// runs its lifecycle one frame at a time, and carries out the commands of DESIGN.md "The start".
+// runs its lifecycle one frame at a time, and carries out the commands of the README's command table.
 // Execute returns a command's output, so tests drive it in-process exactly as standard input does.
 using System.Globalization;
 using System.Reflection;
