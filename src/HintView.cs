@@ -114,7 +114,9 @@ public class HintView
         catch (Exception e)
         {
             Core.ErrorOnce($"Look hint could not use the game's prompt: {e.Message}");
-            _copy = null; // unusable: rebuilt from the original on the next frame
+            // unusable: removed, and rebuilt from the original on the next frame
+            if (_copy != null) UnityEngine.Object.Destroy(_copy.gameObject);
+            _copy = null;
         }
 
         ShowFallback(shown, key);

@@ -265,8 +265,9 @@ public class MenuView
         if (_current < 0) return;
         for (int i = 0; i < _tabs.Count; i++)
             _tabs[i].button.gameObject.SetActive(_tabs[i].tab.Available);
-        // Show runs Refresh again for the new tab, so stop here.
-        if (!_tabs[_current].tab.Available) { Show(FirstAvailable()); return; }
+        // Show runs Refresh again for the new tab, so stop here. With no tab available the
+        // fallback is the current tab itself, which is refreshed as it is.
+        if (!_tabs[_current].tab.Available && FirstAvailable() != _current) { Show(FirstAvailable()); return; }
         // A failing tab Refresh is logged once, and the footer is still updated.
         try { _tabs[_current].tab.Refresh(); }
         catch (Exception e) { Core.ErrorOnce($"Refreshing tab {_tabs[_current].tab.Title} failed: {e}"); }

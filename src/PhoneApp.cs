@@ -152,6 +152,8 @@ namespace SCH1_StackLimitPlus.UI
             catch (Exception ex)
             {
                 Core.ErrorOnce("Opening the phone app failed, using the F6 window instead: " + ex.Message);
+                // Undoes what was already done to the phone, its canvas and its parents.
+                Close();
                 _fallback = true;
                 Core.Overlay.Open(null);
             }

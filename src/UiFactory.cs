@@ -2,6 +2,7 @@ using Il2CppTMPro;
 using MDSAPI.Players;
 using MDSAPI.Unity;
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -293,9 +294,10 @@ public static class UiFactory
         {
             Controls.IsTyping = false;
             // Blank or unparsable text, including numbers too large for an int, commits null.
-            // Other values are clamped, so with max 999 typing "5000" commits 999.
+            // Other values are clamped, so with max 999 typing "5000" commits 999. The group
+            // separators that Format writes are read back, so leaving "1,000" unchanged keeps 1000.
             if (string.IsNullOrWhiteSpace(value)) onCommit(null);
-            else if (int.TryParse(value, out var n)) onCommit(Mathf.Clamp(n, min, max));
+            else if (int.TryParse(value, NumberStyles.Integer | NumberStyles.AllowThousands, null, out var n)) onCommit(Mathf.Clamp(n, min, max));
             else onCommit(null);
         });
 
@@ -382,7 +384,7 @@ public static class UiFactory
         // The detail goes on a second line, smaller and in the muted theme colour, using
         // TextMeshPro rich-text tags.
         var text = detail == null ? label
-            : $"{label}\n<size={12.5f}><color=#{ColorUtility.ToHtmlStringRGB(Theme.TextMuted)}>{detail}</color></size>";
+            : $"{label}\n<size=12.5><color=#{ColorUtility.ToHtmlStringRGB(Theme.TextMuted)}>{detail}</color></size>";
 
         var tmp = Text(parent, text, name: "Label");
         tmp.overflowMode = TextOverflowModes.Ellipsis;

@@ -90,6 +90,10 @@ public class RuleTests
     {
         using var g = new Harness();
         g.Run("key F6", "click Sidebar/" + tab, $"type {field} 7", $"type {field} {text}");
+        // Focusing the field and leaving it unchanged keeps what it shows, "1,000,000" too.
+        var shown = Start.Ui.FindField(field);
+        shown.onEndEdit.Invoke(shown.text);
+        g.Run("frames 1");
         Assert.Equal(saved, g.Saved.SelectToken(path)?.ToString() ?? "");
     }
 
