@@ -37,12 +37,11 @@ public class HintView
     void MirrorKeyBox()
     {
         // Until the game's key box has been seen active once, the copy shows all parts but the key image.
-        Transform [] gp = _gameKeyParts;
         // Index 2 is the SpriteLabel; mirroring happens only while the game's label is visible.
-        bool on = gp.Length > 2 && gp[2] != null && gp[2].gameObject.activeInHierarchy;
+        bool on = _gameKeyParts.Length > 2 && _gameKeyParts[2] != null && _gameKeyParts[2].gameObject.activeInHierarchy;
         for (int i = 0; i < _keyParts.Length; i++)
         {
-            Transform part = _keyParts[i], source = gp[i];
+            Transform part = _keyParts[i], source = _gameKeyParts[i];
             if (part == null) continue;
             // Before the first mirror, the backdrop and label are shown and the image (index 1) is
             // hidden. After that, the parts keep their last mirrored state.
@@ -78,19 +77,18 @@ public class HintView
 
     void Follow(string key)
     {
-        RectTransform og = _game;
         // Labels are stable, so their text is only (re)assigned when changed.
         if (_message != null && _message.text != "Change limit") _message.text = "Change limit";
         if (_key != null && _key.text != key) _key.text = key;
         MirrorKeyBox();
         // Reapplied every frame so the copy follows the game's prompt when it moves or rescales.
-        _copy.localScale = og.localScale;
-        _copy.anchorMin = og.anchorMin;
-        _copy.anchorMax = og.anchorMax;
-        _copy.pivot = og.pivot;
+        _copy.localScale = _game.localScale;
+        _copy.anchorMin = _game.anchorMin;
+        _copy.anchorMax = _game.anchorMax;
+        _copy.pivot = _game.pivot;
         // One line below the game's prompt.
-        float h = og.rect.height > 0 ? og.rect.height : 40f;
-        _copy.anchoredPosition = og.anchoredPosition - new Vector2(0f, (h + LineGap) * og.localScale.y);
+        float h = _game.rect.height > 0 ? _game.rect.height : 40f;
+        _copy.anchoredPosition = _game.anchoredPosition - new Vector2(0f, (h + LineGap) * _game.localScale.y);
         // Keeps the copy drawn above its siblings in the shared parent.
         _copy.SetAsLastSibling();
     }
@@ -127,8 +125,7 @@ public class HintView
         // If the container is null, _copy stays null and Show uses the fallback this frame.
         _game = InteractionPrompt.Container;
         if (_game == null) return;
-        RectTransform og = _game;
-        GameObject twin = UnityEngine.Object.Instantiate(og.gameObject, og.parent);
+        GameObject twin = UnityEngine.Object.Instantiate(_game.gameObject, _game.parent);
         twin.name = "StackLimitPlusPrompt";
         // Positioned by hand in Follow, so the enclosing layout must leave the copy alone.
         (twin.GetComponent<LayoutElement>() ?? twin.AddComponent<LayoutElement>()).ignoreLayout = true;
@@ -137,17 +134,17 @@ public class HintView
         {
             _logged = true;
             // Logged once per session, even when the clone is rebuilt after an error.
-            MelonLoader.MelonLogger.Msg($"[hint] game prompt: {Describe(og, 0)}");
+            MelonLoader.MelonLogger.Msg($"[hint] game prompt: {Describe(_game, 0)}");
         }
 
         // The game's prompt script is not wanted on the copy.
         foreach (Component c in twin.GetComponents<Component>())
             if (Cross.TypeName(c) == "InputPromptsItemUI") UnityEngine.Object.DestroyImmediate(c);
 
-        _message = Twin(og, _copy, InteractionPrompt.MessageText);
-        _key = Twin(og, _copy, InteractionPrompt.KeyText);
+        _message = Twin(_game, _copy, InteractionPrompt.MessageText);
+        _key = Twin(_game, _copy, InteractionPrompt.KeyText);
         _keyParts = Parts(_copy);
-        _gameKeyParts = Parts(og);
+        _gameKeyParts = Parts(_game);
 
         if (_message != null) _message.color = InteractionPrompt.DefaultMessageColor;
 

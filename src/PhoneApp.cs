@@ -243,7 +243,7 @@ namespace SCH1_StackLimitPlus.UI
                 CanvasGroup group = go.GetComponent<CanvasGroup>();
                 log.Append($" {go.name}(active={go.activeSelf}, canvas={(canvas is { } c ? c.enabled.ToString() : "-")}, alpha={group?.alpha.ToString() ?? "-"})");
                 if (!go.activeSelf) { go.SetActive(true); _restore.Add(() => go.SetActive(false)); }
-                if (canvas != null && !(canvas.enabled)) { canvas.enabled = true; _restore.Add(() => canvas.enabled = false); }
+                if (canvas != null && !canvas.enabled) { canvas.enabled = true; _restore.Add(() => canvas.enabled = false); }
                 // The old alpha is captured so Close puts back the exact value.
                 if (group != null && group.alpha < 1f) { float alpha = group.alpha; group.alpha = 1f; _restore.Add(() => group.alpha = alpha); }
                 if (phone != null && p == phone) break;

@@ -1,9 +1,6 @@
 using Il2CppTMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using ContentSizeFitter = UnityEngine.UI.ContentSizeFitter;
-using FSty = Il2CppTMPro.FontStyles;
-using TAO  = Il2CppTMPro.TextAlignmentOptions;
 
 namespace SCH1_StackLimitPlus.UI;
 
@@ -91,11 +88,11 @@ public class TutorialNotice
         col.childForceExpandHeight = false;
         card.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
 
-        UiFactory.Text(card.transform, "StackLimit Plus is installed", 16f, Theme.Text, FSty.Bold,
-                       TAO.MidlineLeft, "Text");
+        UiFactory.Text(card.transform, "StackLimit Plus is installed", 16f, Theme.Text, FontStyles.Bold,
+                       TextAlignmentOptions.MidlineLeft, "Text");
         var lines = UiFactory.Text(card.transform,
             "Press <b>" + hotkey + "</b> for a quick tour. You'll also find it as an app on your phone.",
-            12.5f, Theme.TextMuted, FSty.Normal, TAO.MidlineLeft, "Text");
+            12.5f, Theme.TextMuted, FontStyles.Normal, TextAlignmentOptions.MidlineLeft, "Text");
         lines.enableWordWrapping = true;
         lines.overflowMode = Il2CppTMPro.TextOverflowModes.Overflow;
 

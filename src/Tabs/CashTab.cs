@@ -37,8 +37,7 @@ namespace SCH1_StackLimitPlus.UI.Tabs
         void Add(RectTransform body, bool phone, string key, string label, string help,
             System.Func<ModSettings, float?> get, System.Action<ModSettings, float?> set)
         {
-            TextMeshProUGUI value;
-            var row = UiFactory.SettingRow(body, label, help, phone, out value);
+            var row = UiFactory.SettingRow(body, label, help, phone, out _);
             // Reset commits null, which clears the override for this setting.
             var reset = UiFactory.LinkButton(row, "Reset", () => Commit(s => set(s, null)));
             // Entries are accepted only in the 1 to 1,000,000 range.
