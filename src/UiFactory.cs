@@ -435,11 +435,11 @@ public static class UiFactory
         Size(image, width: text.preferredWidth + 20f, height: height);
         Listen(button, onClick);
 
-        Action<bool> curr = (bool on) => { text.color = on ? Theme.Text : Theme.TextMuted; line.gameObject.SetActive(on); };
+        Action<bool> setSelected = (bool on) => { text.color = on ? Theme.Text : Theme.TextMuted; line.gameObject.SetActive(on); };
         // Tabs start unselected; the returned setter switches colour and underline together.
-        curr(false);
+        setSelected(false);
 
-        return (button, curr);
+        return (button, setSelected);
     }
 
     public static Action<bool> Switch(Transform parent, Action<bool> onChange)

@@ -224,10 +224,10 @@ public class Core : MelonMod
             _worldTimer = 0f;
             // The periodic re-apply runs only when some world value is customised; with none set,
             // the world keeps its own values.
-            bool wobble = Settings.DryingRackCapacity != null
+            bool worldCustomised = Settings.DryingRackCapacity != null
                           || Settings.MixerMaxMix.Count > 0
                           || Settings.Objects.Values.Any(o => o.Capacity != null);
-            if (wobble)
+            if (worldCustomised)
             {
                 try { WorldValues.Apply(Settings); }
                 catch (Exception ex) { ErrorOnce($"Could not apply cash/rack/mixer values: {ex.Message}"); }

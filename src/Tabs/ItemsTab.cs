@@ -135,7 +135,7 @@ namespace SCH1_StackLimitPlus.UI.Tabs
             foreach (var g in new string[] { null }.Concat(ordered))
             {
                 var group = g;
-                var set = UiFactory.TextTab(_chips, group ?? "All", () => { _group = group; _page = 0; ApplyFilter(); }, 32, 12.5f).Item2;
+                var set = UiFactory.TextTab(_chips, group ?? "All", () => { _group = group; _page = 0; ApplyFilter(); }, 32, 12.5f).set;
                 _chipViews.Add((group, set));
             }
 

@@ -26,7 +26,7 @@ public class ObjectTab : Tab
     /// <summary>
     /// Reads Core.OpenTarget on every use, so the target can differ between two calls.
     /// </summary>
-    private static Target? T => Core.OpenTarget;
+    private static Target? Target => Core.OpenTarget;
 
     private TextMeshProUGUI _name = null!, _place = null!;
     private Action<int> _selectMode = null!;
@@ -103,23 +103,23 @@ public class ObjectTab : Tab
 
     private static void Edit(Action<ObjectSetting> change)
     {
-        if (T == null) return;
+        if (Target == null) return;
         // The guid is taken now, so the change lands on the object that was open at click time.
-        var guid = T.Guid;
+        var guid = Target.Guid;
         Commit(s => ObjectSettings.Update(s, guid, change));
     }
 
     public override void Refresh()
     {
-        if (T == null) return;
+        if (Target == null) return;
         var s = Core.Settings;
-        var o = ObjectSettings.Get(s, T.Guid);
+        var o = ObjectSettings.Get(s, Target.Guid);
 
-        _name.text = T.Name;
-        _place.text = T.CashCase ? "A worker's cash case" : "Counts as " + PlaceName(T.Place) + " in Places";
+        _name.text = Target.Name;
+        _place.text = Target.CashCase ? "A worker's cash case" : "Counts as " + PlaceName(Target.Place) + " in Places";
 
         // Which sections exist depends on what managed this object, so show only the relevant half.
-        var cash = T.CashCase;
+        var cash = Target.CashCase;
         _cashTitle.SetActive(cash);
         // parent.parent is the whole setting row, not just the field.
         _cash.transform.parent.parent.gameObject.SetActive(cash);
@@ -141,13 +141,13 @@ public class ObjectTab : Tab
         UiFactory.SetShown(_slotCustom.transform.parent.parent, o.SlotMode == ObjectSlotMode.Custom);
         _slotCustom.interactable = !ReadOnly;
 
-        _capacityRow.SetActive(T.HasCapacity);
-        _capacity.transform.parent.parent.gameObject.SetActive(T.HasCapacity);
-        if (T.HasCapacity)
+        _capacityRow.SetActive(Target.HasCapacity);
+        _capacity.transform.parent.parent.gameObject.SetActive(Target.HasCapacity);
+        if (Target.HasCapacity)
         {
             // Falls back to the world drying-rack setting, then vanilla, then 0 if vanilla has no
             // entry.
-            var fallback = T.Place == Place.DryingRack
+            var fallback = Target.Place == Place.DryingRack
                 ? s.DryingRackCapacity ?? (WorldValues.Vanilla.TryGetValue("DryingRack", out var v) ? v : 0f)
                 // Mixer: the per-type setting if there is one, otherwise vanilla for the item.
                 : MixerInherited(s);
@@ -164,8 +164,8 @@ public class ObjectTab : Tab
 
     private static float MixerInherited(ModSettings s)
     {
-        // Only called from Refresh after its null check, so T is set here.
-        var item = T!.Item.TypeName;
+        // Only called from Refresh after its null check, so Target is set here.
+        var item = Target!.Item.TypeName;
         return s.MixerMaxMix.TryGetValue(item, out var set) ? set
             : WorldValues.Vanilla.TryGetValue(WorldValues.MixerKey(item), out var v) ? v : 0f;
     }
