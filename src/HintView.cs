@@ -208,7 +208,7 @@ public class HintView
             rt.anchoredPosition = new Vector2(0f, -90f);
             _fbKeyBox = UiFactory.Panel(row.transform, new Color(0.12f, 0.12f, 0.12f, 0.8f), true, "Key");
             _fbKeyBox.raycastTarget = false;
-            _fbKey = UiFactory.Text(_fbKeyBox.transform, "", 15, Theme.Text, FontStyles.Bold, TextAlignmentOptions.Center, "Text");
+            _fbKey = UiFactory.Text(_fbKeyBox.transform, "", Theme.Body, Theme.Text, FontStyles.Bold, TextAlignmentOptions.Center, "Text");
             UiFactory.Stretch(_fbKey.rectTransform, 0f, 0f, 0f, 0f);
             TextMeshProUGUI msg = UiFactory.Text(row.transform, "Change limit", 16, Theme.Text, FontStyles.Normal, TextAlignmentOptions.MidlineLeft, "Text");
             UiFactory.Size(msg, msg.preferredWidth + 4f, 30, -1f);

@@ -101,9 +101,9 @@ public class MenuView
         hl.childControlWidth = true; hl.childControlHeight = true;
         hl.childForceExpandWidth = false; hl.childForceExpandHeight = false;
 
-        var title = UiFactory.Text(Header, "StackLimit Plus", phone ? 17 : 20, Theme.Text);
+        var title = UiFactory.Text(Header, "StackLimit Plus", phone ? 17 : Theme.Title, Theme.Text);
         UiFactory.Size(title, title.preferredWidth + 2, 28);
-        var ver = UiFactory.Text(Header, Version, 12.5f, Theme.TextFaint);
+        var ver = UiFactory.Text(Header, Version, Theme.Small, Theme.TextFaint);
         UiFactory.Size(ver, ver.preferredWidth + 2, 28);
         // The flexible spacer pushes the help and close buttons to the right end.
         var spacer = UiFactory.Node("Spacer", Header); UiFactory.Size(spacer, -1, 1, flexWidth: 1);
@@ -170,9 +170,9 @@ public class MenuView
         footerLine.rectTransform.anchorMin = Vector2.zero; footerLine.rectTransform.anchorMax = new Vector2(1, 0);
         footerLine.rectTransform.offsetMin = new Vector2(0, footerH);
         footerLine.rectTransform.offsetMax = new Vector2(0, footerH + 1);
-        _footerLeft = UiFactory.Text(window.transform, "", 12.5f, Theme.TextMuted, FontStyles.Normal, TextAlignmentOptions.Left, "FooterLeft");
+        _footerLeft = UiFactory.Text(window.transform, "", Theme.Small, Theme.TextMuted, FontStyles.Normal, TextAlignmentOptions.Left, "FooterLeft");
         Anchor(_footerLeft.rectTransform, footerH, TextAlignmentOptions.Left, _footerLeft);
-        _footerRight = UiFactory.Text(window.transform, "", 12.5f, Theme.Accent, FontStyles.Normal, TextAlignmentOptions.Left, "FooterRight");
+        _footerRight = UiFactory.Text(window.transform, "", Theme.Small, Theme.Accent, FontStyles.Normal, TextAlignmentOptions.Left, "FooterRight");
         Anchor(_footerRight.rectTransform, footerH, TextAlignmentOptions.Right, _footerRight);
         // footerH is 0 on phone, which leaves the footer no room, so it is hidden there.
         foreach (var g in new[] { footerLine.gameObject, _footerLeft.gameObject, _footerRight.gameObject })

@@ -175,15 +175,15 @@ public class ObjectiveView
         // text line.
         col.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
 
-        _label = UiFactory.Text(col.transform, "", 12.5f, Theme.TextMuted, FontStyles.Bold, TextAlignmentOptions.Center, "Text");
+        _label = UiFactory.Text(col.transform, "", Theme.Small, Theme.TextMuted, FontStyles.Bold, TextAlignmentOptions.Center, "Text");
         _label.characterSpacing = 6f;
-        _text = UiFactory.Text(col.transform, "", 20f, Theme.Text, FontStyles.Normal, TextAlignmentOptions.Center, "Text");
+        _text = UiFactory.Text(col.transform, "", Theme.Title, Theme.Text, FontStyles.Normal, TextAlignmentOptions.Center, "Text");
         // Wrapping on, but the width is not: a busy objective is two lines, never one wide one.
         _text.enableWordWrapping = true;
         // Overflow rather than truncation, so a long objective is never cut short.
         _text.overflowMode = TextOverflowModes.Overflow;
         UiFactory.Size(_text, 760f, -1f, -1f);
-        _sub = UiFactory.Text(col.transform, "", 12.5f, Theme.TextFaint, FontStyles.Italic, TextAlignmentOptions.Center, "Text");
+        _sub = UiFactory.Text(col.transform, "", Theme.Small, Theme.TextFaint, FontStyles.Italic, TextAlignmentOptions.Center, "Text");
 
         // It only appears on a step that's finished.
         _next = UiFactory.Button(col.transform, "Next", () => _onNext?.Invoke(),

@@ -37,7 +37,7 @@ namespace SCH1_StackLimitPlus.UI
             UiFactory.Stretch(scroll.GetComponent<RectTransform>(), 0, 0, 0, 0);
             // Uses 12 px side and bottom padding on the phone and 20 px in the window. The top is
             // always 4.
-            int pad = (int) (phone ? 12 : 20);
+            int pad = (int)(phone ? 12 : Theme.Pad);
             list.GetComponent<VerticalLayoutGroup>().padding = new RectOffset(pad, pad, 4, pad);
             return list;
         }

@@ -119,11 +119,11 @@ namespace SCH1_StackLimitPlus.UI
             box.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             _box.sizeDelta = new Vector2(BoxWidth, 0);
 
-            _counter = UiFactory.Text(box.transform, "", 12.5f, Theme.TextFaint, FontStyles.Normal,
+            _counter = UiFactory.Text(box.transform, "", Theme.Small, Theme.TextFaint, FontStyles.Normal,
                 TextAlignmentOptions.MidlineLeft, "Counter");
             _title = UiFactory.Text(box.transform, "", 18f, Theme.Text, FontStyles.Bold,
                 TextAlignmentOptions.MidlineLeft, "Title");
-            _body = UiFactory.Text(box.transform, "", 15f, Theme.TextMuted, FontStyles.Normal,
+            _body = UiFactory.Text(box.transform, "", Theme.Body, Theme.TextMuted, FontStyles.Normal,
                 TextAlignmentOptions.MidlineLeft, "Body");
             _body.enableWordWrapping = true;
             _body.overflowMode = TextOverflowModes.Overflow;

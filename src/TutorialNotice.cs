@@ -92,7 +92,7 @@ public class TutorialNotice
                        TextAlignmentOptions.MidlineLeft, "Text");
         var lines = UiFactory.Text(card.transform,
             "Press <b>" + hotkey + "</b> for a quick tour. You'll also find it as an app on your phone.",
-            12.5f, Theme.TextMuted, FontStyles.Normal, TextAlignmentOptions.MidlineLeft, "Text");
+            Theme.Small, Theme.TextMuted, FontStyles.Normal, TextAlignmentOptions.MidlineLeft, "Text");
         lines.enableWordWrapping = true;
         lines.overflowMode = Il2CppTMPro.TextOverflowModes.Overflow;
 

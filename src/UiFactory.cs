@@ -61,7 +61,7 @@ public static class UiFactory
         return layout;
     }
 
-    public static HorizontalLayoutGroup Row(Transform parent, float spacing = 12, float height = 44, string name = "Row")
+    public static HorizontalLayoutGroup Row(Transform parent, float spacing = 12, float height = Theme.RowHeight, string name = "Row")
     {
         var rt = Node(name, parent);
         var group = rt.gameObject.AddComponent<HorizontalLayoutGroup>();
@@ -88,7 +88,7 @@ public static class UiFactory
         return group;
     }
 
-    public static TextMeshProUGUI Text(Transform parent, string text, float size = 15,
+    public static TextMeshProUGUI Text(Transform parent, string text, float size = Theme.Body,
         Color? color = null, FontStyles style = FontStyles.Normal,
         TextAlignmentOptions align = TextAlignmentOptions.MidlineLeft, string name = "Text")
     {
@@ -155,7 +155,7 @@ public static class UiFactory
 
     public static Button LinkButton(Transform parent, string label, Action onClick, Color? color = null)
     {
-        var tmp = Text(parent, label, 12.5f, color ?? Theme.TextMuted, align: TextAlignmentOptions.Center, name: "Link");
+        var tmp = Text(parent, label, Theme.Small, color ?? Theme.TextMuted, align: TextAlignmentOptions.Center, name: "Link");
         tmp.raycastTarget = true;
 
         var button = tmp.gameObject.AddComponent<Button>();
@@ -260,7 +260,7 @@ public static class UiFactory
         if (Theme.Font != null)
             input.fontAsset = Theme.Font;
 
-        input.pointSize = 15;
+        input.pointSize = Theme.Body;
         input.caretColor = Theme.Accent;
         input.customCaretColor = true;
         input.selectionColor = new Color(Theme.Accent.r, Theme.Accent.g, Theme.Accent.b, 0.35f);
@@ -372,7 +372,7 @@ public static class UiFactory
         if (!menuLabel)
             Divider(col.transform);
 
-        var tmp = Text(col.transform, title.ToUpperInvariant(), 12.5f, Theme.TextMuted,
+        var tmp = Text(col.transform, title.ToUpperInvariant(), Theme.Small, Theme.TextMuted,
             style: FontStyles.Bold);
         tmp.characterSpacing = 6;
         Size(tmp, height: 18);
@@ -403,7 +403,7 @@ public static class UiFactory
     {
         // Help text is shown only off phone. The row then grows from 44 to 52 and the label from
         // 22 to 44 to fit two lines.
-        var row = Row(parent, spacing: 12, height: help != null && !phone ? 52 : 44, name: "Setting:" + label);
+        var row = Row(parent, spacing: 12, height: help != null && !phone ? 52 : Theme.RowHeight, name: "Setting:" + label);
         labelText = LabelText(row.transform, label, help != null && !phone ? help : null, height: help != null && !phone ? 44 : 22);
 
         var controls = Row(row.transform, spacing: 8, height: 34, name: "Controls");
@@ -412,7 +412,7 @@ public static class UiFactory
     }
 
     public static (Button button, Action<bool> set) TextTab(Transform parent, string label, Action onClick,
-        float height = 34f, float fontSize = 15f)
+        float height = 34f, float fontSize = Theme.Body)
     {
         // The transparent panel makes the whole tab area clickable, not just the glyphs.
         var image = Panel(parent, new Color(0, 0, 0, 0), name: "Option:" + label);

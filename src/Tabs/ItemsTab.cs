@@ -98,14 +98,14 @@ namespace SCH1_StackLimitPlus.UI.Tabs
             UiFactory.Size(search, flexWidth: 1);
 
             _itemList = UiFactory.Column(body, 0, "ItemList").GetComponent<RectTransform>();
-            _noMatches = UiFactory.Text(body, "No items match your search.", 15, Theme.TextMuted, name: "NoMatches");
+            _noMatches = UiFactory.Text(body, "No items match your search.", Theme.Body, Theme.TextMuted, name: "NoMatches");
             UiFactory.Size(_noMatches, height: 40);
 
             var pager = UiFactory.Row(body, 12, 48, "Pager");
             pager.GetComponent<HorizontalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter;
             _pager = pager.gameObject;
             _prev = UiFactory.Button(pager.transform, "‹ Prev", () => { _page--; ApplyFilter(); }, height: 34);
-            _pageText = UiFactory.Text(pager.transform, "", 12.5f, Theme.TextMuted);
+            _pageText = UiFactory.Text(pager.transform, "", Theme.Small, Theme.TextMuted);
             _pageText.alignment = TextAlignmentOptions.Center;
             UiFactory.Size(_pageText, width: 110, height: 34);
             _next = UiFactory.Button(pager.transform, "Next ›", () => { _page++; ApplyFilter(); }, height: 34);
@@ -135,7 +135,7 @@ namespace SCH1_StackLimitPlus.UI.Tabs
             foreach (var g in new string[] { null }.Concat(ordered))
             {
                 var group = g;
-                var set = UiFactory.TextTab(_chips, group ?? "All", () => { _group = group; _page = 0; ApplyFilter(); }, 32, 12.5f).set;
+                var set = UiFactory.TextTab(_chips, group ?? "All", () => { _group = group; _page = 0; ApplyFilter(); }, 32, Theme.Small).set;
                 _chipViews.Add((group, set));
             }
 

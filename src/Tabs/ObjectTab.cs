@@ -44,9 +44,9 @@ public class ObjectTab : Tab
     {
         var root = ScrollBody(content, phone);
 
-        _name = UiFactory.Text(root, "", 20, Theme.Text, FontStyles.Bold);
+        _name = UiFactory.Text(root, "", Theme.Title, Theme.Text, FontStyles.Bold);
         UiFactory.Size(_name, height: 30);
-        _place = UiFactory.Text(root, "", 12.5f, Theme.TextMuted);
+        _place = UiFactory.Text(root, "", Theme.Small, Theme.TextMuted);
         UiFactory.Size(_place, height: 20);
 
         // Cash cases carry money, not stacks, so the slot section below never applies to them and
@@ -89,8 +89,8 @@ public class ObjectTab : Tab
         // An empty field gives null and removes the override, the same as Reset.
         _capacity = UiFactory.NumberField(capRow, v => Edit(o => o.Capacity = v), 1, 9999, 96);
 
-        var footer = UiFactory.Row(root, 12, 44, "Customised");
-        _count = UiFactory.Text(footer.transform, "", 12.5f, Theme.TextMuted);
+        var footer = UiFactory.Row(root, 12, Theme.RowHeight, "Customised");
+        _count = UiFactory.Text(footer.transform, "", Theme.Small, Theme.TextMuted);
         UiFactory.Size(_count, height: 20, flexWidth: 1);
         UiFactory.LinkButton(footer.transform, "Clear all objects", () => Commit(s =>
         {

@@ -56,7 +56,7 @@ public class PlacesTab : Tab
         UiFactory.SectionTitle(root, "Where limits apply", 12);
         var note = UiFactory.Text(root,
             "Item limits uses the Items tab. Vanilla keeps the game's own stack size. " +
-            "Custom uses one number for every item there.", 12.5f, Theme.TextMuted);
+            "Custom uses one number for every item there.", Theme.Small, Theme.TextMuted);
         note.enableWordWrapping = true;
 
         var presetRow = UiFactory.SettingRow(root, "Preset", null, phone, out _);
@@ -97,7 +97,7 @@ public class PlacesTab : Tab
 
         var stationNote = UiFactory.Text(root,
             "Stations on vanilla let workers spread batches over every slot, so nothing gets halved.",
-            12.5f, Theme.TextMuted);
+            Theme.Small, Theme.TextMuted);
         stationNote.enableWordWrapping = true;
     }
 

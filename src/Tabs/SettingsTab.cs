@@ -20,7 +20,7 @@ public class SettingsTab : Tab
 
         UiFactory.SectionTitle(root, "Menu", 12);
         var hotkeyRow = UiFactory.SettingRow(root, "Menu key", "Opens this menu, or the settings of the object you look at", phone, out _);
-        _hotkey = UiFactory.Text(hotkeyRow, "", 15, Theme.Text, FontStyles.Normal, TextAlignmentOptions.MidlineRight);
+        _hotkey = UiFactory.Text(hotkeyRow, "", Theme.Body, Theme.Text, FontStyles.Normal, TextAlignmentOptions.MidlineRight);
         UiFactory.Size(_hotkey, 120, 34);
         _change = UiFactory.Button(hotkeyRow, "Change", ToggleCapture, width: 120, height: 34);
 
@@ -35,7 +35,7 @@ public class SettingsTab : Tab
         var resetRow = UiFactory.SettingRow(root, "Reset everything", "Every limit back to vanilla. Your menu key stays.", phone, out _);
         _reset = UiFactory.Button(resetRow, "Reset", OnReset, width: 160, height: 34);
 
-        var path = UiFactory.Text(root, "Saved in UserData/StackLimitPlus.json", 12.5f, Theme.TextFaint);
+        var path = UiFactory.Text(root, "Saved in UserData/StackLimitPlus.json", Theme.Small, Theme.TextFaint);
         UiFactory.Size(path, height: 40);
     }
 
